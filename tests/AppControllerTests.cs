@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -21,11 +22,11 @@ namespace VerusLauncher.Tests
             return dir;
         }
 
-        static bool WaitForPort(AppController controller, int port, bool open)
+        static bool WaitForPort(AppController controller, int port)
         {
             for (int i = 0; i < 60; i++)
             {
-                if (controller.IsPortOpen("127.0.0.1", port, 400) == open) return true;
+                if (controller.IsPortOpen("127.0.0.1", port, 400)) return true;
                 Thread.Sleep(500);
             }
             return false;
@@ -58,15 +59,17 @@ namespace VerusLauncher.Tests
             string xampp = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/xampp"));
             AppController controller = new AppController(xampp);
             controller.StartServicesIfNeeded(null);
+            bool stopped;
             try
             {
-                Assert.True(WaitForPort(controller, 80, true));
-                Assert.True(WaitForPort(controller, 3306, true));
+                Assert.True(WaitForPort(controller, 80));
+                Assert.True(WaitForPort(controller, 3306));
             }
             finally
             {
-                controller.StopServices(true);
+                stopped = Task.Run(() => controller.StopServices(true)).Wait(30000);
             }
+            Assert.True(stopped);
             Assert.False(controller.IsPortOpen("127.0.0.1", 80, 400));
             Assert.False(controller.IsPortOpen("127.0.0.1", 3306, 400));
         }
