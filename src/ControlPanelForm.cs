@@ -40,7 +40,6 @@ namespace VerusLauncher
             lblTitle.Dock = DockStyle.Top;
             lblTitle.Height = 45;
             lblTitle.TextAlign = ContentAlignment.MiddleCenter;
-            this.Controls.Add(lblTitle);
 
             Panel statusPanel = new Panel();
             statusPanel.Dock = DockStyle.Top;
@@ -62,6 +61,8 @@ namespace VerusLauncher
             statusPanel.Controls.Add(lblMysql);
 
             this.Controls.Add(statusPanel);
+            // Added later, so it docks first, above the status panel.
+            this.Controls.Add(lblTitle);
 
             Panel btnPanel = new Panel();
             btnPanel.Dock = DockStyle.Bottom;
